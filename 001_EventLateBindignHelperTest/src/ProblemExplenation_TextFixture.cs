@@ -81,6 +81,7 @@ namespace EventLateBindignHelper.Test
         }
 
 		[TestMethod]
+		[ExpectedException(typeof(ArgumentException))]
 		public void LateBindingWithDifferentSigniture1_Test()
 		{
 			var publiser = new EventPublisher();
@@ -96,6 +97,7 @@ namespace EventLateBindignHelper.Test
 		}
 
 		[TestMethod]
+		[ExpectedException(typeof(ArgumentException))]
         public void LateBindingWithDifferentSigniture2_Test()
         {
 			var publiser = new EventPublisher();
@@ -114,6 +116,7 @@ namespace EventLateBindignHelper.Test
         //as you can see in the following fails
 
 		[TestMethod]
+		[ExpectedException(typeof(ArgumentException))]
 		public void LateBindingWithDifferentSigniture3_Test()
 		{
 			var publiser = new EventPublisher();
@@ -133,6 +136,7 @@ namespace EventLateBindignHelper.Test
 		}
 
 		[TestMethod]
+		[ExpectedException(typeof(ArgumentException))]
 		public void LateBindingWithDifferentSigniture4_Test()
 		{
 			var publiser = new EventPublisher();
