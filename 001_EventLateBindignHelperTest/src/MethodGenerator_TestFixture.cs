@@ -24,6 +24,16 @@ namespace EventLateBindignHelper.Test
 
         void MyCalssicMethod(object sender, ClassicEventArgs e) { }
 
+        [TestMethod]
+        [ExpectedException(typeof(Exception))]
+        public void CreateDifferentParametersCount_Test()
+        {
+            string methodName = "MyOneParameterMethod";
+
+            CreateCalssicEventDelegate(methodName);
+        }
+
+        void MyOneParameterMethod(object sender) { }
 
         #endregion
 
@@ -67,7 +77,7 @@ namespace EventLateBindignHelper.Test
         {
             string methodName = "MyCalssicMethodWithReturn";
 
-            CreateCalssicEventDelegate(methodName);
+            CreateCalssicEventDelegate(methodName)(this, new ClassicEventArgs());
         }
 
         /// <summary>
@@ -77,6 +87,27 @@ namespace EventLateBindignHelper.Test
 
         #endregion
 
+        #region invocation tests
+
+        delegate object ArgumentsReturningEventHandler(object sender, ClassicEventArgs e);
+
+        /// <summary>
+        /// The delegate must call the method on the given target, pass its arguments in order and
+        /// hand back the method's return value.
+        /// </summary>
+        [TestMethod]
+        public void InvokeOnTargetWithArguments_Test()
+        {
+            var target = new MethodGenerator_TestFixture();
+            var e = new ClassicEventArgs();
+            var d = (ArgumentsReturningEventHandler)DelegateGenerator.CreateEventHandlerMethod(typeof(ArgumentsReturningEventHandler), GetType().GetMethod("MyArgumentsReturningMethod", BindingFlags.NonPublic | BindingFlags.Instance), target);
+
+            CollectionAssert.AreEqual(new object[] { target, "sender", e }, (object[])d("sender", e));
+        }
+
+        object MyArgumentsReturningMethod(object sender, EventArgs e) { return new object[] { this, sender, e }; }
+
+        #endregion
 
         #region covariance tests
 
@@ -134,12 +165,13 @@ namespace EventLateBindignHelper.Test
         /// Looks up private instance methods by name; a misspelled name gives a null MethodInfo to
         /// the helper.
         /// </summary>
-        private void CreateCalssicEventDelegate(string methodName)
+        private ClassicEvent CreateCalssicEventDelegate(string methodName)
         {
 
             // The cast makes the test fail with InvalidCastException unless the helper returns
             // exactly the requested delegate type.
             var d = (ClassicEvent)DelegateGenerator.CreateEventHandlerMethod(typeof(ClassicEvent), GetType().GetMethod(methodName, BindingFlags.NonPublic | BindingFlags.Instance), this);
+            return d;
         }
 
         private void CreateBRetruningDelegate(string methodName)

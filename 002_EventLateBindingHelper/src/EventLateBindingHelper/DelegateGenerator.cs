@@ -54,6 +54,11 @@ namespace EventLateBindingHelper
             }
 
             generator.EmitCall(OpCodes.Call, invokedMethod, null);
+            // A void delegate drops the invoked method's return value.
+            if (returnType == null && invokedMethod.ReturnType != typeof(void))
+            {
+                generator.Emit(OpCodes.Pop);
+            }
             generator.Emit(OpCodes.Ret);
 
             // The returned delegate is closed over invocationTarget.
