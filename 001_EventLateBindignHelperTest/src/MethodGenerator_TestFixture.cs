@@ -107,6 +107,21 @@ namespace EventLateBindignHelper.Test
 
         object MyArgumentsReturningMethod(object sender, EventArgs e) { return new object[] { this, sender, e }; }
 
+        delegate object ValueTypeEventHandler(int value);
+
+        /// <summary>
+        /// A value type argument or return value must be boxed on its way to or from object.
+        /// </summary>
+        [TestMethod]
+        public void BoxValueTypes_Test()
+        {
+            var d = (ValueTypeEventHandler)DelegateGenerator.CreateEventHandlerMethod(typeof(ValueTypeEventHandler), GetType().GetMethod("MyValueTypeMethod", BindingFlags.NonPublic | BindingFlags.Instance), this);
+
+            Assert.AreEqual(42, d(41));
+        }
+
+        int MyValueTypeMethod(object value) { return (int)value + 1; }
+
         #endregion
 
         #region covariance tests
@@ -130,6 +145,7 @@ namespace EventLateBindignHelper.Test
         DerivedResult MyBReturningMehtod() { return null; }
 
         [TestMethod]
+        [ExpectedException(typeof(Exception))]
         public void SupercalssRetrunValueTest_Test()
         {
             string methodName = "MyAReturningMehtod";
@@ -138,13 +154,11 @@ namespace EventLateBindignHelper.Test
         }
 
         /// <summary>
-        /// BaseResult is wider than the delegate's DerivedResult, and this test expects the helper
-        /// to accept it.
+        /// BaseResult is wider than the delegate's DerivedResult, and this case is expected to throw.
         /// </summary>
         BaseResult MyAReturningMehtod() { return null; }
 
         [TestMethod]
-        [ExpectedException(typeof(Exception))]
         public void SubcalssRetrunValueTest_Test()
         {
             string methodName = "MyCReturningMehtod";
@@ -153,9 +167,17 @@ namespace EventLateBindignHelper.Test
         }
 
         /// <summary>
-        /// LeafResult is narrower than DerivedResult, and this case is expected to throw.
+        /// LeafResult is narrower than DerivedResult, and this test expects the helper to accept it.
         /// </summary>
         LeafResult MyCReturningMehtod() { return null; }
+
+        [TestMethod]
+        [ExpectedException(typeof(Exception))]
+        public void VoidRetrunValueTest_Test()
+        {
+            // object.IsAssignableFrom(typeof(void)) is true, yet a void method has no value to return.
+            DelegateGenerator.CreateEventHandlerMethod(typeof(ArgumentsReturningEventHandler), GetType().GetMethod("MyCalssicMethod", BindingFlags.NonPublic | BindingFlags.Instance), this);
+        }
 
         #endregion
 

@@ -25,7 +25,7 @@ namespace EventLateBindingHelper
 
             if (createdTypeMethod.ReturnType != typeof(void))
             {
-                Assert.IsTrue(invokedMethod.ReturnType.IsAssignableFrom(createdTypeMethod.ReturnType), "Created event handler return type must assinable to invoked method return type.");
+                Assert.IsTrue(invokedMethod.ReturnType != typeof(void) && createdTypeMethod.ReturnType.IsAssignableFrom(invokedMethod.ReturnType), "Invoked method return type must assinable to created event handler return type.");
             }
 
             String invokerName = invokedMethod.Name + "DynamicInvoker";
@@ -51,6 +51,11 @@ namespace EventLateBindingHelper
             for (short i = 0; i < invokedMethodParameters.Length + 1; ++i)
             {
                 generator.Emit(OpCodes.Ldarg_S, i);
+                // A value type passed to a reference type parameter must be boxed.
+                if (i > 0 && parameterTypes[i].IsValueType && !invokedMethodParameters[i - 1].ParameterType.IsValueType)
+                {
+                    generator.Emit(OpCodes.Box, parameterTypes[i]);
+                }
             }
 
             generator.EmitCall(OpCodes.Call, invokedMethod, null);
@@ -58,6 +63,11 @@ namespace EventLateBindingHelper
             if (returnType == null && invokedMethod.ReturnType != typeof(void))
             {
                 generator.Emit(OpCodes.Pop);
+            }
+            // A value type returned as a reference type must be boxed.
+            else if (returnType != null && invokedMethod.ReturnType.IsValueType && !returnType.IsValueType)
+            {
+                generator.Emit(OpCodes.Box, invokedMethod.ReturnType);
             }
             generator.Emit(OpCodes.Ret);
 
