@@ -192,8 +192,7 @@ namespace EventLateBindignHelper.Test
 
             // The cast makes the test fail with InvalidCastException unless the helper returns
             // exactly the requested delegate type.
-            var d = (ClassicEvent)DelegateGenerator.CreateEventHandlerMethod(typeof(ClassicEvent), GetType().GetMethod(methodName, BindingFlags.NonPublic | BindingFlags.Instance), this);
-            return d;
+            return (ClassicEvent)DelegateGenerator.CreateEventHandlerMethod(typeof(ClassicEvent), GetType().GetMethod(methodName, BindingFlags.NonPublic | BindingFlags.Instance), this);
         }
 
         private void CreateBRetruningDelegate(string methodName)
